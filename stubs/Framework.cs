@@ -1,4 +1,4 @@
-// Stand-in for GALREVAN.Framework (not published) and for sign-in (the X-Application-Id header).
+// Stand-in for GALREVAN.Framework and sign-in.
 using GALREVAN.Framework.Business;
 
 namespace GALREVAN.Framework.ApiUtils.Responses

@@ -28,7 +28,7 @@ namespace GALREVAN.FileManagementService.BaseApis.Controllers
             }
         }
 
-        protected Task<FileResponseModel> ConvertFileMetadataToResult(FileEntity file, RequestUser user, bool isAppendThumbnailUrlsToModel = false) =>
+        protected Task<FileResponseModel> ConvertFileMetadataToResult(FileEntity file, RequestUser user, bool isAppendThumbnailUrlsToModel) =>
             Task.FromResult(new FileResponseModel { Id = file.Id, FileName = file.FileName, Url = fileUrlGenerator.GenerateUrl(file) });
     }
 }
