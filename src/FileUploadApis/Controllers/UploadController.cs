@@ -61,6 +61,7 @@ namespace GALREVAN.FileManagementService.FileApis.Controllers
 
                 var file = model.File;
 
+                await _fileValidator.ValidFile(file);
                 var result = await SaveFilesAsync(model.Id ,file, applicationId, user);
 
                 return result;
