@@ -45,9 +45,7 @@ namespace GALREVAN.FileManagementService.FileApis.Controllers
 
                 await _fileValidator.ValidFile(file);
                 if (file.FileName.GetFileType() != FileTypeEnum.Image) throw new ArgumentException("UploadFileMustBeImage");
-                var result = await SaveFilesAsync(file, applicationId, user);
-
-                return result;
+                return await SaveFilesAsync(file, applicationId, user);
             });
         }
 
@@ -62,9 +60,7 @@ namespace GALREVAN.FileManagementService.FileApis.Controllers
                 var file = model.File;
 
                 await _fileValidator.ValidFile(file);
-                var result = await SaveFilesAsync(model.Id ,file, applicationId, user);
-
-                return result;
+                return await SaveFilesAsync(model.Id ,file, applicationId, user);
             });
         }
 
@@ -87,8 +83,7 @@ namespace GALREVAN.FileManagementService.FileApis.Controllers
 
                 foreach (var file in files)
                 {
-                    var result = await SaveFilesAsync(file, applicationId, user);
-                    results.Add(result);
+                    results.Add(await SaveFilesAsync(file, applicationId, user));
                 }
 
                 return results;
@@ -114,9 +109,7 @@ namespace GALREVAN.FileManagementService.FileApis.Controllers
                 throw new AggregateException("Không tìm thấy file hợp lệ");
 
             var fileConverted = file.ConvertIFormFileToFileEntity(applicationId, user);
-            var fileSavedUrl = await _storageProvider.StoreContentAsync(fileInfo,file.OpenReadStream(),user);
-
-            fileInfo.FileUrl = fileSavedUrl;
+            fileInfo.FileUrl = await _storageProvider.StoreContentAsync(fileInfo,file.OpenReadStream(),user);
 
             await _fileService.PatchUpdateAsync(applicationId,fileId.Value,fileInfo, user);
 
